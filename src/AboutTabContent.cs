@@ -20,6 +20,7 @@ namespace ManagedWpfUI
         public AboutTabContent()
         {
             InitializeComponent();
+            WebBrowser1.NavigateError += new WebBrowserNavigateErrorEventHandler(WebBrowser1_NavigateError);
             // Loaded fires again each time the tab re-enters the visual tree, so OnLoaded detaches
             // itself after its first run and navigation happens once.
             Loaded += new RoutedEventHandler(OnLoaded);

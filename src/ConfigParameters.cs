@@ -216,7 +216,7 @@ namespace ManagedWpfUI {
             UInt32 portsCommaSeparated_bufferSize = 256;
             StringBuilder portsCommaSeparated = new StringBuilder((int)portsCommaSeparated_bufferSize);
 
-            if (false == this.GetConfigDialogParamsBuffer.Invoke(this.pDialogParams, (int)ConfigParamIDs.idDebuggerPortsCommaSeparated, portsCommaSeparated, ref portsCommaSeparated_bufferSize)) {
+            if (false == this.GetConfigDialogParamsBuffer.Invoke(this.pDialogParams, (int)ConfigParamIDs.idStartDebuggerStatus, portsCommaSeparated, ref portsCommaSeparated_bufferSize)) {
                 Logger.Instance.LoggerError("Could not obtain config dialog value", "StartDebuggerProcess", 285);
                 return null;
             }

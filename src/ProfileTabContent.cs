@@ -32,6 +32,8 @@ namespace ManagedWpfUI
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             this.configParams = (ConfigParameters)this.DataContext;
+            this.cbUsername.ItemsSource = this.configParams.ListOfUsers;
+            this.cbAnonymousLogs.IsChecked = this.ParseHideUsernameInLogs() == 1;
             // The profile field shows the translated name only when a translation exists and its
             // source name equals ClientHash; otherwise the raw ClientHash is shown. btnApply_Click
             // maps the translated text back before comparing.
@@ -83,6 +85,10 @@ namespace ManagedWpfUI
             // the stored values can be submitted without editing them first.
             if (this.configParams.UserNeedsValidating)
                 this.OnProfileParameterChange();
+            // Hooked only now, so filling the fields above does not count as an edit.
+            this.tbProfileName.TextChanged += (s, args) => this.OnProfileParameterChange();
+            this.pbProfilePassword.PasswordChanged += (s, args) => this.OnProfileParameterChange();
+            this.cbAnonymousLogs.Click += (s, args) => this.OnProfileParameterChange();
             // Loaded fires again each time the control is re-added to the visual tree, such as on
             // tab switches, so unhooking keeps the fields from being reset and the check from
             // rerunning.

@@ -120,7 +120,7 @@ namespace ManagedWpfUI
                 }
 
                 // turn the progress bar off
-                this.hiddenUpdateStatus.Text = RpcReturnToString(rpcReturn);
+                this.hiddenUpdateStatus.Text = TranslationSource.Instance[RpcReturnToString(rpcReturn)];
                 // Re-enables the check button, which is bound to this block's IsEnabled.
                 this.hiddenUpdateStatus.IsEnabled = true;
             }
@@ -130,7 +130,7 @@ namespace ManagedWpfUI
                 var progress = (double)lParam.ToInt32() / (double)wParam.ToInt32() * 100;
                 // Below 50 percent the status reads as checking, from 50 percent on as
                 // downloading.
-                hiddenUpdateStatus.Text = progress < 50 ? "LabelUpdateBinariesChecking" : "LabelUpdateBinarieDownloading";
+                hiddenUpdateStatus.Text = TranslationSource.Instance[progress < 50 ? "LabelUpdateBinariesChecking" : "LabelUpdateBinarieDownloading"];
                 hiddenUpdateStatus.IsEnabled = false;
             }
 
@@ -150,7 +150,7 @@ namespace ManagedWpfUI
             if (progress < 0) // an error occurred!
             {
                 var rpcReturn = (RpcServerReturn)wParam.ToInt32(); // the error number is in wParam...
-                hiddenLogsStatus.Text = RpcReturnToString(rpcReturn);
+                hiddenLogsStatus.Text = TranslationSource.Instance[RpcReturnToString(rpcReturn)];
                 hiddenLogsStatus.IsEnabled = true;
             }
             else
@@ -159,12 +159,12 @@ namespace ManagedWpfUI
                 // starting label rather than the completed one.
                 if (progress == 0) // sending has just started
                 {
-                    hiddenLogsStatus.Text = "LabelSendLogsStarting";
+                    hiddenLogsStatus.Text = TranslationSource.Instance["LabelSendLogsStarting"];
                     hiddenLogsStatus.IsEnabled = false;
                 }
                 else if (progress == total) // sending has completed
                 {
-                    hiddenLogsStatus.Text = "LabelSendLogsCompleted";
+                    hiddenLogsStatus.Text = TranslationSource.Instance["LabelSendLogsCompleted"];
                     hiddenLogsStatus.IsEnabled = true;
                 }
                 else // progress is being made
@@ -231,7 +231,7 @@ namespace ManagedWpfUI
             }
             // Codes with no case here, including values outside the enum, get a generic key
             // instead of an exception.
-            return "UnknownRpcReturn"; //unknown
+            return "ErrorCodeUnknown"; //unknown
         }
 
         /// <summary>
