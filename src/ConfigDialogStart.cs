@@ -59,10 +59,10 @@ namespace ManagedWpfUI
                         case WM_DOWNLOAD_URL_LIST_PROGRESS:
                             return tabs.PolicyTabUserControl.OnDownloadUrlListProgress(wParam, lParam);
                         case WM_UPDATE_BINARIES_PROGRESS:
-                            var updating = tabs.SystemTabUserControl.OnUpdateBinariesProgress(wParam, lParam);
+                            _ = tabs.SystemTabUserControl.OnUpdateBinariesProgress(wParam, lParam);
                             return IntPtr.Zero;
                         case WM_SEND_LOGS_PROGRESS:
-                            var sending = tabs.SystemTabUserControl.OnSendLogsProgress(wParam, lParam);
+                            _ = tabs.SystemTabUserControl.OnSendLogsProgress(wParam, lParam);
                             return IntPtr.Zero;
                     }
                     handled = false;
