@@ -67,7 +67,7 @@ namespace ManagedWpfUI
                     // Open the stream and write to it.
                     using (FileStream fs = new FileStream("Errors.log", FileMode.Append, FileAccess.Write, FileShare.Read, 1024, true))
                     {
-                        var msg = Encoding.ASCII.GetBytes(logMsg);
+                        var msg = Encoding.UTF8.GetBytes(logMsg);
 
                         // Add some information to the file.
                         fs.Write(msg, 0, msg.Length);
