@@ -19,6 +19,11 @@ namespace ManagedWpfUI
 
         public event WebBrowserNavigateErrorEventHandler NavigateError;
 
+        /// <summary>
+        /// Raised before a popup window opens, with the address the popup would load.
+        /// </summary>
+        public event WebBrowserNavigatingEventHandler NewWindow3;
+
         protected virtual void OnNavigateError(WebBrowserNavigateErrorEventArgs e)
         {
             this.NavigateError?.Invoke(this, e);
@@ -58,6 +63,13 @@ namespace ManagedWpfUI
             {
                 var e = new WebBrowserNavigateErrorEventArgs(url as string, frame as string, (int)statusCode, cancel);
                 this.browser.OnNavigateError(e);
+                cancel = e.Cancel;
+            }
+
+            public void NewWindow3(ref object ppDisp, ref bool cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
+            {
+                var e = new WebBrowserNavigatingEventArgs(new Uri(bstrUrl, UriKind.RelativeOrAbsolute), null) { Cancel = cancel };
+                this.browser.NewWindow3?.Invoke(this.browser, e);
                 cancel = e.Cancel;
             }
         }
@@ -113,5 +125,8 @@ namespace ManagedWpfUI
     {
         [DispId(271)]
         void NavigateError([In, MarshalAs(UnmanagedType.IDispatch)] object pDisp, [In] ref object URL, [In] ref object frame, [In] ref object statusCode, [In, Out] ref bool cancel);
+
+        [DispId(273)]
+        void NewWindow3([In, Out, MarshalAs(UnmanagedType.IDispatch)] ref object ppDisp, [In, Out] ref bool cancel, [In] uint dwFlags, [In, MarshalAs(UnmanagedType.BStr)] string bstrUrlContext, [In, MarshalAs(UnmanagedType.BStr)] string bstrUrl);
     }
 }
