@@ -30,14 +30,13 @@ namespace ManagedWpfUI
         /// The WebBrowser2 component with about page cannot open popup windows.
         /// We have to open all of them in default browser through code below.
         /// </summary>
-        void WebBrowser1_NewWindow(object sender, CancelEventArgs e)
+        void WebBrowser1_NewWindow(object sender, System.Windows.Forms.WebBrowserNavigatingEventArgs e)
         {
             configParams = (ConfigParameters)DataContext;
-            System.Windows.Forms.WebBrowser browser = sender as System.Windows.Forms.WebBrowser;
-            string url = browser.Url.ToString();
+            string url = e.Url.ToString();
             if (url != configParams.AboutUrl && url != ABOUT_PAGE)
             {
-                if (IsWebUrl(browser.Url))
+                if (IsWebUrl(e.Url))
                 {
                     Process.Start(url);
                 }
@@ -97,14 +96,14 @@ namespace ManagedWpfUI
             try
             {
                 WebBrowser1.Navigate(configParams.AboutUrl);
-                // These lines are reached only if Navigate did not throw. On failure neither
-                // filter is attached and the exception is dropped.
-                WebBrowser1.Navigating += new System.Windows.Forms.WebBrowserNavigatingEventHandler(WebBrowser1_Navigating);
-                WebBrowser1.NewWindow += new CancelEventHandler(WebBrowser1_NewWindow);
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Instance.LoggerError("Failed to navigate in about browser to about page because of error:" + ex.Message, "OnLoaded", 70);
             }
+            // The filters are attached after the about page navigation starts, whether or not it failed.
+            WebBrowser1.Navigating += new System.Windows.Forms.WebBrowserNavigatingEventHandler(WebBrowser1_Navigating);
+            WebBrowser1.NewWindow3 += new System.Windows.Forms.WebBrowserNavigatingEventHandler(WebBrowser1_NewWindow);
             // unregister from the event handler to prevent double attempts to navigate
             Loaded -= new RoutedEventHandler(OnLoaded);
         }
