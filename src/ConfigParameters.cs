@@ -81,7 +81,7 @@ namespace ManagedWpfUI {
                 this.configDialogParams.Add(id, this.ReadBoolParam(id));
             }
 
-            return (this.configDialogParams[id] as Nullable<bool>).Value; ;
+            return (this.configDialogParams[id] as Nullable<bool>).Value;
         }
 
         public bool UserNeedsValidating                 { get { return this.GetCachedBoolParam(ConfigParamIDs.idUserNeedsValidating); } }
@@ -117,13 +117,13 @@ namespace ManagedWpfUI {
 
         public String ProfileName                       { get { return GetCachedStringParam(ConfigParamIDs.idProfileName); } }
         public String ClientHash                        { get { return GetCachedStringParam(ConfigParamIDs.idClientHash); } }
-        public String ProfilePassword                   { get { return GetCachedStringParam(ConfigParamIDs.idProfilePassword); ; } }
+        public String ProfilePassword                   { get { return GetCachedStringParam(ConfigParamIDs.idProfilePassword); } }
         public String RunningVersion                    { get { return GetCachedStringParam(ConfigParamIDs.idRunningVersion); } }
         public String MachineHash                       { get { return GetCachedStringParam(ConfigParamIDs.idMachineHash); } }
         public String CaptiveAddress                    { get { return GetCachedStringParam(ConfigParamIDs.idCaptiveAddress); } }
 
         public String SettingsDatabaseServerAddress     { get { return GetCachedStringParam(ConfigParamIDs.idSettingsDatabaseServerAddress); } }
-        public String SettingsLogsServerAddress         { get { return GetCachedStringParam(ConfigParamIDs.idUploadFilteringLogsAddress); ; } }
+        public String SettingsLogsServerAddress         { get { return GetCachedStringParam(ConfigParamIDs.idUploadFilteringLogsAddress); } }
         public String SettingsSpyProxyServerAddress     { get { return GetCachedStringParam(ConfigParamIDs.idSettingsSpyProxyServerAddress); } }
         public String Name_profileNameTranslation       { get { return GetCachedStringParam(ConfigParamIDs.idName_profileNameTranslation); } }
         public String Translation_profileNameTranslation{ get { return GetCachedStringParam(ConfigParamIDs.idTranslation_profileNameTranslation); } }
@@ -139,7 +139,7 @@ namespace ManagedWpfUI {
         /// </summary>
         public async Task<String> GetMainParamAsync(String paramName) {
 
-            var retVal = await Task<String>.Factory.StartNew(() => {
+            return await Task<String>.Factory.StartNew(() => {
                 const int maxStringLength = 256;
                 StringBuilder ret = new StringBuilder(maxStringLength);
 
@@ -147,8 +147,6 @@ namespace ManagedWpfUI {
 
                 return ret.ToString();
             });
-
-            return retVal;
         }
 
         public NotifyTaskCompletion<String> PollNotificationsLastCommunication {
@@ -364,16 +362,6 @@ namespace ManagedWpfUI {
 
         public ConfigParameters(IntPtr dialogParams_ptr, IntPtr getParamsBuffer_ptr, IntPtr getParamsInt_ptr, IntPtr setCulture_ptr, IntPtr getRandomPKIndex_ptr, IntPtr getEncMsg_ptr, IntPtr verifySignature_ptr) {
 
-            Debug.Assert(true); // make sure that for all sizes (in the cConfigDialog struct) that represent booleans - the GetBoolParameter is called instead of GetConfigDialogParams()
-
-            Debug.Assert(true); // make sure that for all sizes (in the cConfigDialog struct) for callback fuctions that represent only one param - CallbackProfileChange_Ptr is called instead of CallbackConfigChange_Ptr()
-
-            Debug.Assert(true); // make sure that for all sizes (in the cConfigDialog struct) for callback fuctions that represent no param - CallbackDownloadVersion_Ptr is called instead of CallbackProfileChange_Ptr()
-
-            Debug.Assert(true); // make sure that for all sizes (in the cConfigDialog struct) for callback fuctions that represent two param - CallbackGetMainParam_Ptr is called instead of CallbackTwoStringsConfigChange_Ptr()
-
-
-
             // Must be stored before anything calls ReadStringParam or ReadBoolParam, because both
             // pass this pointer back to the host.
             this.pDialogParams = dialogParams_ptr;
@@ -381,7 +369,7 @@ namespace ManagedWpfUI {
             // This is a one-time copy. Later changes the host makes in its own struct are not seen
             // through dialogParams, only through the getter functions, which receive
             // pDialogParams.
-            cConfigDialog dialogParams = (cConfigDialog)System.Runtime.InteropServices.Marshal.PtrToStructure(dialogParams_ptr, typeof(cConfigDialog));
+            cConfigDialog dialogParams = (cConfigDialog)Marshal.PtrToStructure(dialogParams_ptr, typeof(cConfigDialog));
 
             // Set first so that every log line written below is filtered by the host's chosen
             // level.
