@@ -23,11 +23,11 @@ namespace ManagedWpfUI
         /// <summary>
         /// Takes the pointers of ConfigParameters' constructor and returns when the dialog closes.
         /// </summary>
-        public static bool? ShowConfigDialog(IntPtr dialogParams_ptr, IntPtr getParamsBuffer_ptr, IntPtr getParamsInt_ptr, IntPtr setCulture_ptr, IntPtr getRandomPKIndex_ptr, IntPtr getEncMsg_ptr, IntPtr verifySignature_ptr)
+        public static bool? ShowConfigDialog(IntPtr dialogParams_ptr, IntPtr getParamsBuffer_ptr, IntPtr getParamsBool_ptr, IntPtr setCulture_ptr, IntPtr getRandomPKIndex_ptr, IntPtr getEncMsg_ptr, IntPtr verifySignature_ptr)
         {
             // Created before any window, so the host requests it starts do not wait for this
             // thread's dispatcher.
-            var configParams = new ConfigParameters(dialogParams_ptr, getParamsBuffer_ptr, getParamsInt_ptr, setCulture_ptr, getRandomPKIndex_ptr, getEncMsg_ptr, verifySignature_ptr);
+            var configParams = new ConfigParameters(dialogParams_ptr, getParamsBuffer_ptr, getParamsBool_ptr, setCulture_ptr, getRandomPKIndex_ptr, getEncMsg_ptr, verifySignature_ptr);
             var culture = new CultureInfo(configParams.Culture ?? "");
             TranslationSource.Instance.CurrentCulture = culture;
             configParams.IsLanguageRightToLeft = culture.TextInfo.IsRightToLeft;

@@ -22,7 +22,7 @@ namespace ManagedWpfUI {
         public delegate int CallbackGetMainParam_Ptr(String paramName, StringBuilder ret, int retSize);
 
         private delegate bool GetConfigDialogParamsBuffer_Ptr(IntPtr dialogParams, int paramID, StringBuilder paramValue, ref UInt32 size);
-        private delegate bool GetConfigDialogParamsBool_Ptr(IntPtr dialogParams, int paramID, ref bool size);
+        private delegate bool GetConfigDialogParamsBool_Ptr(IntPtr dialogParams, int paramID, ref bool paramValue);
         private delegate bool SetCulture_Ptr(String culture);
 
         private delegate int GetRandomPubKeyIndex_Ptr();
@@ -360,7 +360,7 @@ namespace ManagedWpfUI {
 
         public bool IsLanguageRightToLeft { get; set; }
 
-        public ConfigParameters(IntPtr dialogParams_ptr, IntPtr getParamsBuffer_ptr, IntPtr getParamsInt_ptr, IntPtr setCulture_ptr, IntPtr getRandomPKIndex_ptr, IntPtr getEncMsg_ptr, IntPtr verifySignature_ptr) {
+        public ConfigParameters(IntPtr dialogParams_ptr, IntPtr getParamsBuffer_ptr, IntPtr getParamsBool_ptr, IntPtr setCulture_ptr, IntPtr getRandomPKIndex_ptr, IntPtr getEncMsg_ptr, IntPtr verifySignature_ptr) {
 
             // Must be stored before anything calls ReadStringParam or ReadBoolParam, because both
             // pass this pointer back to the host.
@@ -380,7 +380,7 @@ namespace ManagedWpfUI {
             // signature. A signature that does not match the native function corrupts the call
             // stack instead of failing cleanly.
             GetConfigDialogParamsBuffer     = (GetConfigDialogParamsBuffer_Ptr)Marshal.GetDelegateForFunctionPointer(getParamsBuffer_ptr, typeof(GetConfigDialogParamsBuffer_Ptr));
-            GetConfigDialogParamsBool       = (GetConfigDialogParamsBool_Ptr)Marshal.GetDelegateForFunctionPointer(getParamsInt_ptr, typeof(GetConfigDialogParamsBool_Ptr));
+            GetConfigDialogParamsBool       = (GetConfigDialogParamsBool_Ptr)Marshal.GetDelegateForFunctionPointer(getParamsBool_ptr, typeof(GetConfigDialogParamsBool_Ptr));
             SetCulture                      = (SetCulture_Ptr)Marshal.GetDelegateForFunctionPointer(setCulture_ptr, typeof(SetCulture_Ptr));
             GetRandomPubKeyIndex            = (GetRandomPubKeyIndex_Ptr)Marshal.GetDelegateForFunctionPointer(getRandomPKIndex_ptr, typeof(GetRandomPubKeyIndex_Ptr));
             GetEncryptedMessage             = (GetEncryptedMessage_Ptr)Marshal.GetDelegateForFunctionPointer(getEncMsg_ptr, typeof(GetEncryptedMessage_Ptr));
