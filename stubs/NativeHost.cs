@@ -101,10 +101,10 @@ namespace NativeHostStandIn
             this.DialogParams = IntPtr.Zero;
         }
 
-        private IntPtr Pointer<T>(T function) where T : class
+        private IntPtr Pointer<T>(T function) where T : Delegate
         {
-            this.alive.Add((Delegate)(object)function);
-            return Marshal.GetFunctionPointerForDelegate((Delegate)(object)function);
+            this.alive.Add(function);
+            return Marshal.GetFunctionPointerForDelegate(function);
         }
 
         /// <summary>
