@@ -4,6 +4,7 @@
 namespace NativeHostStandIn
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Reflection;
     using System.Runtime.InteropServices;
@@ -34,7 +35,7 @@ namespace NativeHostStandIn
         /// <summary>What each callback returns, by its name; 1 where none is given.</summary>
         public readonly Dictionary<string, int> Results = new Dictionary<string, int>();
         /// <summary>Every request, as "Name(arguments)", in the order asked.</summary>
-        public readonly List<string> Calls = new List<string>();
+        public readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
 
         private readonly RSA[] keys = { RSA.Create(), RSA.Create() };
         private readonly Random random = new Random();
@@ -119,7 +120,7 @@ namespace NativeHostStandIn
 
         private int Record(string name, params object[] arguments)
         {
-            this.Calls.Add(name + "(" + string.Join(",", arguments) + ")");
+            this.Calls.Enqueue(name + "(" + string.Join(",", arguments) + ")");
             int result;
             return this.Results.TryGetValue(name, out result) ? result : 1;
         }
@@ -146,14 +147,14 @@ namespace NativeHostStandIn
             if (buffer == null)
             {
                 // One request: the size query that the fill follows.
-                this.Calls.Add("ReadString(" + (ConfigParamIDs)paramID + ")");
+                this.Calls.Enqueue("ReadString(" + (ConfigParamIDs)paramID + ")");
             }
             return dialogParams == this.DialogParams && this.Strings.TryGetValue((ConfigParamIDs)paramID, out value) && this.FillBuffer(value, buffer, ref size);
         }
 
         private bool ReadBool(IntPtr dialogParams, int paramID, ref bool value)
         {
-            this.Calls.Add("ReadBool(" + (ConfigParamIDs)paramID + ")");
+            this.Calls.Enqueue("ReadBool(" + (ConfigParamIDs)paramID + ")");
             return dialogParams == this.DialogParams && this.Bools.TryGetValue((ConfigParamIDs)paramID, out value);
         }
 
@@ -227,7 +228,7 @@ namespace NativeHostStandIn
 
         private bool Encrypt(string message, int pubKeyIndex, StringBuilder buffer, ref UInt32 size)
         {
-            this.Calls.Add("Encrypt(" + pubKeyIndex + ")");
+            this.Calls.Enqueue("Encrypt(" + pubKeyIndex + ")");
             if (pubKeyIndex < 0 || pubKeyIndex >= this.keys.Length)
             {
                 return false;
@@ -238,7 +239,7 @@ namespace NativeHostStandIn
 
         private bool Verify(string message, int pubKeyIndex, string signature)
         {
-            this.Calls.Add("Verify(" + pubKeyIndex + ")");
+            this.Calls.Enqueue("Verify(" + pubKeyIndex + ")");
             return pubKeyIndex >= 0 && pubKeyIndex < this.keys.Length &&
                 this.keys[pubKeyIndex].VerifyData(Encoding.UTF8.GetBytes(message), Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         }
